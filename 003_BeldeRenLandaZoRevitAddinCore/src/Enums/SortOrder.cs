@@ -1,0 +1,11 @@
+namespace BeldeRen.LandaZo.Revit.Addin.Core.Enums
+{
+    /// <summary>
+    /// Sort order for schedule grouping and sorting.
+    /// </summary>
+    public enum SortOrder
+    {
+        Ascending,
+        Descending
+    }
+}

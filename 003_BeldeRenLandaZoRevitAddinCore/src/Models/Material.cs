@@ -1,0 +1,23 @@
+using Newtonsoft.Json;
+using System.Collections.Generic;
+
+namespace BeldeRen.LandaZo.Revit.Addin.Core.Models
+{
+    /// <summary>
+    /// Material option; "default" marks the preselected choice.
+    /// </summary>
+    public class Material
+    {
+        [JsonProperty("id")]
+        public int Id { get; set; }
+
+        [JsonProperty("code")]
+        public string Code { get; set; }
+
+        [JsonProperty("default")]
+        public bool Default { get; set; }
+
+        [JsonProperty("uiNames")]
+        public List<UiName> UiNames { get; set; }
+    }
+}
