@@ -12,7 +12,7 @@ namespace BeldeRen.LandaZo.Revit.Addin.Adapter
     /// </summary>
     public sealed class BomCsvAggregator : ICsvAggregator
     {
-        public string? BuildAggregatedCsv((string categoryName, string csvContent)[] blocks)
+        public string? BuildAggregatedCsv((string title, string csv)[] blocks)
         {
             // Returns null, not an empty string, when there is nothing to write.
             if (blocks == null || blocks.Length == 0)

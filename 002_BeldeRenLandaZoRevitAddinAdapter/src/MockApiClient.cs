@@ -2,7 +2,6 @@ using BeldeRen.LandaZo.Revit.Addin.Core;
 using BeldeRen.LandaZo.Revit.Addin.Core.AdapterInterfaces;
 using BeldeRen.LandaZo.Revit.Addin.Core.Exceptions;
 using BeldeRen.LandaZo.Revit.Addin.Core.Models;
-using BeldeRen.LandaZo.Revit.Addin.Core.Responses;
 using Autodesk.Revit.DB;
 
 using Newtonsoft.Json;

@@ -1,12 +1,5 @@
 using System;
 using Autodesk.Revit.ApplicationServices;
-using Autodesk.Revit.Attributes;
-using Autodesk.Revit.DB;
-using Autodesk.Revit.DB.Architecture;
-using Autodesk.Revit.DB.Mechanical;
-using Autodesk.Revit.Exceptions;
-using Autodesk.Revit.UI;
-using Autodesk.Revit.UI.Selection;
 
 namespace BeldeRen.LandaZo.Revit.Addin.Adapter;
 public static class RevitHelper

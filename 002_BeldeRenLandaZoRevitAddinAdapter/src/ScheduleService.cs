@@ -264,11 +264,10 @@ namespace BeldeRen.LandaZo.Revit.Addin.Adapter
             // Unmapped values fall back to Instance rather than failing.
             return fieldType switch
             {
-                BeldeRen.LandaZo.Revit.Addin.Core.Enums.ScheduleFieldType.ElementType => ScheduleFieldType.ElementType,
+                BeldeRen.LandaZo.Revit.Addin.Core.Enums.ScheduleFieldType.Type => ScheduleFieldType.ElementType,
                 BeldeRen.LandaZo.Revit.Addin.Core.Enums.ScheduleFieldType.Instance => ScheduleFieldType.Instance,
-                BeldeRen.LandaZo.Revit.Addin.Core.Enums.ScheduleFieldType.ToRoom => ScheduleFieldType.ToRoom,
                 BeldeRen.LandaZo.Revit.Addin.Core.Enums.ScheduleFieldType.Count => ScheduleFieldType.Count,
-                BeldeRen.LandaZo.Revit.Addin.Core.Enums.ScheduleFieldType.StructuralMaterial => ScheduleFieldType.StructuralMaterial,
+                BeldeRen.LandaZo.Revit.Addin.Core.Enums.ScheduleFieldType.Material => ScheduleFieldType.StructuralMaterial,
                 _ => ScheduleFieldType.Instance
             };
         }
@@ -490,8 +489,8 @@ namespace BeldeRen.LandaZo.Revit.Addin.Adapter
                 // An unmapped filter type gives null, and then no filter is added.
                 ScheduleFilterType? filterType = filterConfig.FilterType switch
                 {
-                    BeldeRen.LandaZo.Revit.Addin.Core.Enums.FilterType.Equal => ScheduleFilterType.Equal,
-                    BeldeRen.LandaZo.Revit.Addin.Core.Enums.FilterType.NotEqual => ScheduleFilterType.NotEqual,
+                    BeldeRen.LandaZo.Revit.Addin.Core.Enums.FilterType.Equals => ScheduleFilterType.Equal,
+                    BeldeRen.LandaZo.Revit.Addin.Core.Enums.FilterType.NotEquals => ScheduleFilterType.NotEqual,
                     BeldeRen.LandaZo.Revit.Addin.Core.Enums.FilterType.Contains => ScheduleFilterType.Contains,
                     BeldeRen.LandaZo.Revit.Addin.Core.Enums.FilterType.NotContains => ScheduleFilterType.NotContains,
                     BeldeRen.LandaZo.Revit.Addin.Core.Enums.FilterType.BeginsWith => ScheduleFilterType.BeginsWith,

@@ -84,7 +84,7 @@ namespace BeldeRen.LandaZo.Revit.Addin.Forms.ViewModels
           // The profile stores the display name in the current language, not the code;
           // CanRestorePreviousSelections only accepts it again if it is present in EndTypes.
           _profile.LastEndType = value;
-          SaveProfile(SaveMode.JustSave);
+          SaveProfile(SaveMode.LocalOnly);
           // Verificar persistencia y actualizar estado de descargas (sin cambiar estado de botones)
           CheckAndRestoreCachedFamilies();
           UpdateDownloadVisibilityState();
@@ -111,7 +111,7 @@ namespace BeldeRen.LandaZo.Revit.Addin.Forms.ViewModels
         if (!_isRestoringSelections)
         {
           _profile.LastMaterial = value;
-          SaveProfile(SaveMode.JustSave);
+          SaveProfile(SaveMode.LocalOnly);
           // Verificar persistencia y actualizar estado de descargas (sin cambiar estado de botones)
           CheckAndRestoreCachedFamilies();
           UpdateDownloadVisibilityState();
@@ -137,7 +137,7 @@ namespace BeldeRen.LandaZo.Revit.Addin.Forms.ViewModels
         if (!_isRestoringSelections)
         {
           _profile.LastGauge = value;
-          SaveProfile(SaveMode.JustSave);
+          SaveProfile(SaveMode.LocalOnly);
           // Verificar persistencia y actualizar estado de descargas (sin cambiar estado de botones)
           CheckAndRestoreCachedFamilies();
           UpdateDownloadVisibilityState();
@@ -494,7 +494,7 @@ namespace BeldeRen.LandaZo.Revit.Addin.Forms.ViewModels
     /// This is async void, so callers continue before the save finishes; two quick selection
     /// changes can start overlapping saves of the same profile object.
     /// </summary>
-    private async void SaveProfile(SaveMode saveMode = SaveMode.JustSave)
+    private async void SaveProfile(SaveMode saveMode = SaveMode.LocalOnly)
     {
       try
       {
@@ -856,11 +856,11 @@ namespace BeldeRen.LandaZo.Revit.Addin.Forms.ViewModels
 
           // Crear ViewModel local desde imagen y archivo
           var vm = new FamilyItemViewModel(
-            displayName: GetFamilyDisplayName(fileNameOnly),
-            fileName: File.Exists(possibleRfaPath) ? possibleRfaPath : fileNameOnly,
-            image: ImageHelper.LoadImageFromPath(filePath),
+            familyDisplayName: GetFamilyDisplayName(fileNameOnly),
+            filePath: File.Exists(possibleRfaPath) ? possibleRfaPath : fileNameOnly,
+            imageSource: ImageHelper.LoadImageFromPath(filePath),
             category: category,
-            dto: null);
+            displayableFamilyItem: null);
 
           FamilyItems.Add(vm);
         }
@@ -1163,9 +1163,9 @@ namespace BeldeRen.LandaZo.Revit.Addin.Forms.ViewModels
       // names when no code matches; for example, a gauge with no matching UiName is sent as its
       // visible text.
       return new ComboSelection(
-          value1: selectedEndType.Code,
-          value2: selectedMaterial?.Code ?? SelectedMaterial,
-          value3: selectedGauge?.Code ?? SelectedGauge,
+          endType: selectedEndType.Code,
+          material: selectedMaterial?.Code ?? SelectedMaterial,
+          gauge: selectedGauge?.Code ?? SelectedGauge,
           unitSystem: _unitSystem,
           language: _language
       );

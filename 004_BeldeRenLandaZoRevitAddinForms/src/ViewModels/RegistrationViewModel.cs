@@ -336,7 +336,7 @@ namespace BeldeRen.LandaZo.Revit.Addin.Forms.ViewModels
 
                     var validationResult = await _userAuthenticationService.SaveUserProfileAsync(
                         userProfile,
-                        Core.Enums.SaveMode.Update);
+                        Core.Enums.SaveMode.ApiAndLocal);
 
                     if (validationResult.IsValid)
                     {

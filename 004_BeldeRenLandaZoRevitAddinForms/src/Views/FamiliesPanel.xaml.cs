@@ -1,7 +1,5 @@
 using BeldeRen.LandaZo.Revit.Addin.Core.AdapterInterfaces;
 using BeldeRen.LandaZo.Revit.Addin.Core.Models;
-using BeldeRen.LandaZo.Revit.Addin.Data;
-using BeldeRen.LandaZo.Revit.Addin.Forms.Controls;
 using BeldeRen.LandaZo.Revit.Addin.Forms.ViewModels;
 using BeldeRen.LandaZo.Revit.Addin.Forms.Views;
 using System;
