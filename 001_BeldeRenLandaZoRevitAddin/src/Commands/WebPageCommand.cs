@@ -15,11 +15,12 @@ namespace BeldeRen.LandaZo.Revit.Addin.Commands
     {
         public static Result Open(Func<IUrlResolverService, string, string, int, Task<string>> resolve, ref string message)
         {
+            string url = null;
             try
             {
                 var authService = new UserAuthenticationService();
                 // Runs on the thread pool so the awaits inside never wait for Revit's busy UI thread.
-                var url = Task.Run(async () => await resolve(new UrlResolverService(), authService.GetCurrentLanguage(), authService.GetCurrentUnitSystem(), await authService.GetCurrentCountryId()))
+                url = Task.Run(async () => await resolve(new UrlResolverService(), authService.GetCurrentLanguage(), authService.GetCurrentUnitSystem(), await authService.GetCurrentCountryId()))
                     .GetAwaiter().GetResult();
 
                 Process.Start(new ProcessStartInfo(url) { UseShellExecute = true });
@@ -28,7 +29,7 @@ namespace BeldeRen.LandaZo.Revit.Addin.Commands
             catch (Exception ex)
             {
                 message = ex.Message;
-                TaskDialog.Show("BeldeRen", "The page could not be opened.\n\n" + ex.Message);
+                TaskDialog.Show("BeldeRen", "The page could not be opened.\n\n" + (url == null ? string.Empty : url + "\n\n") + ex.Message);
                 return Result.Failed;
             }
         }
