@@ -4,6 +4,7 @@
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
+using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using Autodesk.Revit.ApplicationServices;
@@ -94,6 +95,10 @@ namespace RevitStandIn
         /// <summary>Opens a project file as the active document.</summary>
         public Document OpenActiveDocument(string path) =>
             Invoke(() => UIApplication.OpenAndActivateDocument(path).Document);
+
+        /// <summary>A button the add-in put on the ribbon, by its name.</summary>
+        public PushButton FindButton(string name) =>
+            Panels.Values.SelectMany(panels => panels).SelectMany(panel => panel.GetItems()).OfType<PushButton>().FirstOrDefault(b => b.Name == name);
 
         /// <summary>Waits until nothing is queued for or running on the Revit thread.</summary>
         public bool WaitUntilIdle(TimeSpan timeout)
