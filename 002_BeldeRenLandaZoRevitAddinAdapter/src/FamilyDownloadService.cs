@@ -94,7 +94,8 @@ namespace BeldeRen.LandaZo.Revit.Addin.Adapter
 
         /// <summary>
         /// This session's list unless forceUpdate; the bundle is downloaded when forced or when no
-        /// valid folder is on disk, then scanned on Revit's thread.
+        /// valid folder is on disk, then scanned on Revit's thread. The awaits come back to the
+        /// caller's thread, which shows the dialog and keeps the list.
         /// </summary>
         public async Task<ReadOnlyCollection<DisplayableFamilyItem>> ScanAvailableFamilies(ComboSelection selection, bool forceUpdate = false, bool silent = false, CancellationToken ct = default)
         {
@@ -107,7 +108,7 @@ namespace BeldeRen.LandaZo.Revit.Addin.Adapter
                 bool downloaded;
                 try
                 {
-                    downloaded = await DownloadAndExtractBundleAsync(selection, ct).ConfigureAwait(false);
+                    downloaded = await DownloadAndExtractBundleAsync(selection, ct);
                 }
                 catch (Exception)
                 {
@@ -125,7 +126,7 @@ namespace BeldeRen.LandaZo.Revit.Addin.Adapter
             var tcs = new TaskCompletionSource<ReadOnlyCollection<DisplayableFamilyItem>>(TaskCreationOptions.RunContinuationsAsynchronously);
             _scanHandler.Prepare(selection, tcs, silent);
             _scanEvent.Raise();
-            var items = await tcs.Task.ConfigureAwait(false);
+            var items = await tcs.Task;
             _scannedFamilies[key] = items;
             return items;
         }
