@@ -323,8 +323,6 @@ namespace Autodesk.Revit.DB
 
         public TransactionStatus Assimilate() => _status = TransactionStatus.Committed;
 
-        public TransactionStatus Commit() => _status = TransactionStatus.Committed;
-
         public TransactionStatus RollBack()
         {
             _document.UndoTo(_mark);
