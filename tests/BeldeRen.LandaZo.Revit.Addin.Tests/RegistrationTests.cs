@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Threading;
 using System.Threading.Tasks;
 using BeldeRen.LandaZo.Revit.Addin.Adapter;
 using BeldeRen.LandaZo.Revit.Addin.Core.Enums;
@@ -8,6 +9,7 @@ using BeldeRen.LandaZo.Revit.Addin.Core.Models;
 using BeldeRen.LandaZo.Revit.Addin.Core.Utils;
 using BeldeRen.LandaZo.Revit.Addin.Forms.ViewModels;
 using Xunit;
+using Xunit.Sdk;
 
 namespace BeldeRen.LandaZo.Revit.Addin.Tests
 {
@@ -26,6 +28,28 @@ namespace BeldeRen.LandaZo.Revit.Addin.Tests
 
         private UserAuthenticationService NewAuthService() => new UserAuthenticationService(_store, _client);
 
+        /// <summary>
+        /// Builds the view model as the Get Started window does and waits for the loading that its
+        /// constructor starts as async void, so that nothing it writes lands after the test's own edits.
+        /// </summary>
+        private async Task<RegistrationViewModel> NewLoadedViewModelAsync()
+        {
+            var previous = SynchronizationContext.Current;
+            var loading = new AsyncTestSyncContext(previous);
+            SynchronizationContext.SetSynchronizationContext(loading);
+            RegistrationViewModel vm;
+            try
+            {
+                vm = new RegistrationViewModel(NewAuthService(), new CountryService(_client));
+            }
+            finally
+            {
+                SynchronizationContext.SetSynchronizationContext(previous);
+            }
+            Assert.Null(await loading.WaitForCompletionAsync());
+            return vm;
+        }
+
         private static UserProfile ProfileFrom(RegistrationViewModel vm, Guid userId) => new UserProfile
         {
             UserId = userId,
@@ -42,8 +66,7 @@ namespace BeldeRen.LandaZo.Revit.Addin.Tests
         public async Task NewUserRegistersThenUpdatesTheStoredProfile()
         {
             _store.Save(new UserProfile());
-            var vm = new RegistrationViewModel(NewAuthService(), new CountryService(_client));
-            await vm.LoadExistingDataAsync();
+            var vm = await NewLoadedViewModelAsync();
 
             Assert.Equal(6, vm.Countries.Count);
             Assert.Equal(("United Kingdom", "Metric", "English"), (vm.Countries.Single(c => c.Id == vm.SelectedCountryId).Name, vm.UnitSystemText, vm.LanguageText));
@@ -65,8 +88,7 @@ namespace BeldeRen.LandaZo.Revit.Addin.Tests
             Assert.NotEqual(Guid.Empty, stored.UserId);
             Assert.True((await NewAuthService().ValidateUserOnStartupAsync()).IsValid);
 
-            var again = new RegistrationViewModel(NewAuthService(), new CountryService(_client));
-            await again.LoadExistingDataAsync();
+            var again = await NewLoadedViewModelAsync();
             Assert.Equal(("ann", 6, "Imperial"), (again.Username, again.SelectedCountryId, again.UnitSystemText));
             again.Company = "Ducts Group";
             Assert.True((await NewAuthService().SaveUserProfileAsync(ProfileFrom(again, stored.UserId), SaveMode.ApiAndLocal)).IsValid);
