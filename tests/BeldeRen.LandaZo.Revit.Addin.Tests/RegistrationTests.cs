@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using System.Threading;
 using System.Threading.Tasks;
 using BeldeRen.LandaZo.Revit.Addin.Adapter;
 using BeldeRen.LandaZo.Revit.Addin.Core.Enums;
@@ -9,7 +8,6 @@ using BeldeRen.LandaZo.Revit.Addin.Core.Models;
 using BeldeRen.LandaZo.Revit.Addin.Core.Utils;
 using BeldeRen.LandaZo.Revit.Addin.Forms.ViewModels;
 using Xunit;
-using Xunit.Sdk;
 
 namespace BeldeRen.LandaZo.Revit.Addin.Tests
 {
@@ -28,27 +26,8 @@ namespace BeldeRen.LandaZo.Revit.Addin.Tests
 
         private UserAuthenticationService NewAuthService() => new UserAuthenticationService(_store, _client);
 
-        /// <summary>
-        /// Builds the view model as the Get Started window does and waits for the loading that its
-        /// constructor starts as async void, so that nothing it writes lands after the test's own edits.
-        /// </summary>
-        private async Task<RegistrationViewModel> NewLoadedViewModelAsync()
-        {
-            var previous = SynchronizationContext.Current;
-            var loading = new AsyncTestSyncContext(previous);
-            SynchronizationContext.SetSynchronizationContext(loading);
-            RegistrationViewModel vm;
-            try
-            {
-                vm = new RegistrationViewModel(NewAuthService(), new CountryService(_client));
-            }
-            finally
-            {
-                SynchronizationContext.SetSynchronizationContext(previous);
-            }
-            Assert.Null(await loading.WaitForCompletionAsync());
-            return vm;
-        }
+        private Task<RegistrationViewModel> NewLoadedViewModelAsync() =>
+            ConstructorLoading.CreateAndWaitAsync(() => new RegistrationViewModel(NewAuthService(), new CountryService(_client)));
 
         private static UserProfile ProfileFrom(RegistrationViewModel vm, Guid userId) => new UserProfile
         {

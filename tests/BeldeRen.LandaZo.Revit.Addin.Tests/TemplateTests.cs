@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Threading;
 using BeldeRen.LandaZo.Revit.Addin.Adapter;
 using BeldeRen.LandaZo.Revit.Addin.Commands;
 using BeldeRen.LandaZo.Revit.Addin.Core.Models;
@@ -17,13 +16,9 @@ namespace BeldeRen.LandaZo.Revit.Addin.Tests
 
         public TemplateTests(AddinHost host) => _host = host;
 
-        private TemplateSelectionViewModel Loaded(string language, string unitSystem)
-        {
-            var viewModel = new TemplateSelectionViewModel(new TemplateService(new ApiClient()), _host.Session.UIApplication, language, unitSystem);
-            for (var i = 0; i < 100 && viewModel.AvailableTemplates == null; i++)
-                Thread.Sleep(100);
-            return viewModel;
-        }
+        private TemplateSelectionViewModel Loaded(string language, string unitSystem) =>
+            ConstructorLoading.CreateAndWaitAsync(() => new TemplateSelectionViewModel(new TemplateService(new ApiClient()), _host.Session.UIApplication, language, unitSystem))
+                .GetAwaiter().GetResult();
 
         [Fact]
         public void ActiveTemplatesAreListedForTheUsersLanguageAndUnitSystem()
