@@ -477,9 +477,9 @@ namespace BeldeRen.LandaZo.Revit.Addin
 		{
 			try
 			{
-				// ConfigureAwait(false) lets everything after this await, including the finally
-				// block that touches ribbon buttons and panes, run off Revit's UI thread.
-				var validationResult = await _userAuthenticationService.ValidateUserOnStartupAsync().ConfigureAwait(false);
+				// The await returns to Revit's UI thread, so the finally block may touch ribbon
+				// buttons and panes.
+				var validationResult = await _userAuthenticationService.ValidateUserOnStartupAsync();
 				_isUserRegistered = validationResult?.IsValid ?? false;
 			}
 			catch

@@ -98,6 +98,7 @@ namespace BeldeRen.LandaZo.Revit.Addin.Adapter
 
                 if (externalElementType == null)
                 {
+                    systemDoc.Close(false);
                     TaskDialog.Show("BeldeRen", "Element type not found in the external document.");
                     return Task.CompletedTask;
                 }
@@ -130,14 +131,20 @@ namespace BeldeRen.LandaZo.Revit.Addin.Adapter
                     systemType = importedDuctType;
                     transactionImportDuctTypes.Commit();
                 }
-                catch
+                catch (Exception ex)
                 {
                     // Roll back only if the transaction is still open; after Commit or RollBack
                     // its status is no longer Started.
                     if (transactionImportDuctTypes.GetStatus() == TransactionStatus.Started)
                         transactionImportDuctTypes.RollBack();
 
+                    TaskDialog.Show("BeldeRen", "Failed to import the element type: " + ex.Message);
                     return Task.CompletedTask;
+                }
+                finally
+                {
+                    // The external file was opened only to copy from; it is closed on every path.
+                    systemDoc.Close(false);
                 }
             }
           
@@ -278,10 +285,11 @@ namespace BeldeRen.LandaZo.Revit.Addin.Adapter
 
                 return CallPostAndAwaitUntilFinish(uiDoc, symbol);
             }
-            catch
+            catch (Exception ex)
             {
-                // Any exception ends the attempt silently with a completed task, so the caller's
-                // await never faults.
+                // Any exception is reported and ends the attempt with a completed task, so the
+                // caller's await never faults.
+                TaskDialog.Show("BeldeRen", "Failed to place family: " + ex.Message);
                 return Task.CompletedTask;
             }
         }

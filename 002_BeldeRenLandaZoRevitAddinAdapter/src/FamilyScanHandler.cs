@@ -71,15 +71,15 @@ namespace BeldeRen.LandaZo.Revit.Addin.Adapter
 
                 // Process existing local files first
                 string localFolderPath = _service.GetFamilyFolderPath(_selection);
-                // A missing folder is reported and still completes with an empty list, so awaiting
-                // callers are not left hanging.
+                // A missing folder is reported unless silent, and still completes with an empty
+                // list, so awaiting callers are not left hanging.
                 if (Directory.Exists(localFolderPath))
                 {
                     // Duct types come first, then families, and the order of results follows that.
                     ProcessExistingFolderForDuctTypes(localFolderPath, results, app);
                     ProcessExistingFolderForFamilies(localFolderPath, results);
                 }
-                else
+                else if (!_isSilent)
                 {
                     TaskDialog.Show("BeldeRen", "Families folder not found:\n" + localFolderPath);
                 }
@@ -156,8 +156,9 @@ namespace BeldeRen.LandaZo.Revit.Addin.Adapter
             }
             catch (Exception ex)
             {
-                // Report individual file errors but continue processing
-                TaskDialog.Show("BeldeRen", "Failed to process family file: " + rfaPath + "\n" + ex.Message);
+                // Report individual file errors unless silent, but continue processing
+                if (!_isSilent)
+                    TaskDialog.Show("BeldeRen", "Failed to process family file: " + rfaPath + "\n" + ex.Message);
             }
         }
 

@@ -122,6 +122,8 @@ namespace BeldeRen.LandaZo.Revit.Addin.Adapter
     public sealed class ApiClient : IApiClient, IDisposable
     {
         private static readonly HttpClient _http = CreateHttpClient();
+        // Downloads from any other host go through this client, which carries no API key.
+        private static readonly HttpClient _foreignHttp = new HttpClient { Timeout = TimeSpan.FromSeconds(15) };
 
         private static HttpClient CreateHttpClient()
         {
@@ -148,8 +150,8 @@ namespace BeldeRen.LandaZo.Revit.Addin.Adapter
 
             // API key header (set once)
             client.DefaultRequestHeaders.Remove("x-api-key");
-            // The key is added once as a default header and sent with every request, including
-            // file downloads.
+            // The key is added once as a default header and sent with every request to the API,
+            // including downloads from its own host.
             client.DefaultRequestHeaders.TryAddWithoutValidation(
                 "x-api-key",
                 CoreConstantsManager.GetValue("ApiKey")
@@ -309,8 +311,10 @@ namespace BeldeRen.LandaZo.Revit.Addin.Adapter
             try
             {
                 // An absolute url is used as given; a relative one resolves against the base
-                // address.
-                using (var response = await _http.GetAsync(url, HttpCompletionOption.ResponseHeadersRead, ct).ConfigureAwait(false))
+                // address. The API key goes only to the API's own scheme, host and port.
+                var uri = new Uri(_http.BaseAddress, url);
+                var http = Uri.Compare(uri, _http.BaseAddress, UriComponents.SchemeAndServer, UriFormat.Unescaped, StringComparison.OrdinalIgnoreCase) == 0 ? _http : _foreignHttp;
+                using (var response = await http.GetAsync(uri, HttpCompletionOption.ResponseHeadersRead, ct).ConfigureAwait(false))
                 {
                     response.EnsureSuccessStatusCode();
 

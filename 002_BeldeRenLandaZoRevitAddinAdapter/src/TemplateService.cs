@@ -68,8 +68,8 @@ namespace BeldeRen.LandaZo.Revit.Addin.Adapter
         }
 
         /// <summary>
-        /// Returns false instead of throwing for any failure after argument checks, including
-        /// directory creation errors and cancellation.
+        /// Returns false when the download fails; a failure around it, such as a directory that
+        /// cannot be created, is thrown on with its cause.
         /// </summary>
         private async Task<bool> DownloadTemplateAsync(string presignedUrl, string targetPath, CancellationToken ct = default)
         {
@@ -95,9 +95,9 @@ namespace BeldeRen.LandaZo.Revit.Addin.Adapter
                 }
                 return await _apiClient.DownloadFileAsync(presignedUrl, targetPath, ct);
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-                return false;
+                throw new InvalidOperationException("Failed to download template file.", ex);
             }
         }
 
@@ -137,6 +137,7 @@ namespace BeldeRen.LandaZo.Revit.Addin.Adapter
             if (string.IsNullOrWhiteSpace(templateKey))
                 throw new ArgumentException("Template key cannot be null or empty", nameof(templateKey));
 
+            string tempZipPath = null, extractPath = null;
             try
             {
 
@@ -150,8 +151,8 @@ namespace BeldeRen.LandaZo.Revit.Addin.Adapter
                 }
                 // Step 2: Create safe temporary paths
                 var safePath = GetShortTempPath(templateDetails.TemplateKey);
-                var tempZipPath = safePath + ".zip";
-                var extractPath = safePath;
+                tempZipPath = safePath + ".zip";
+                extractPath = safePath;
 
                 // Step 3: Download the template
                 var downloadSuccess = await DownloadTemplateAsync(templateDetails.PresignedUrl, tempZipPath, ct);
@@ -193,6 +194,9 @@ namespace BeldeRen.LandaZo.Revit.Addin.Adapter
             }
             catch (Exception)
             {
+                // A failed attempt leaves neither the download nor the extracted files behind.
+                if (File.Exists(tempZipPath)) File.Delete(tempZipPath);
+                if (Directory.Exists(extractPath)) Directory.Delete(extractPath, true);
                 throw;
             }
         }

@@ -39,7 +39,7 @@ namespace BeldeRen.LandaZo.Revit.Addin.Adapter
         /// </para>
         /// </returns>
         [DllImport("User32.dll", EntryPoint = "PostMessage")]
-        internal static extern int PostMessage(int hWnd, int msg, int wParam, int lParam);
+        internal static extern int PostMessage(IntPtr hWnd, int msg, IntPtr wParam, IntPtr lParam);
 
         /// <summary>
         /// Dismisses the original Revit cancel dialog mimicking Escape key pressed.
@@ -50,10 +50,10 @@ namespace BeldeRen.LandaZo.Revit.Addin.Adapter
             // A zero handle is ignored so that nothing is posted to an invalid window.
             if (hwnd == IntPtr.Zero) return;
 
-            // Posting a key down followed by a key up imitates a full Escape press. The handle is
-            // narrowed to 32 bits, and PostMessage results are ignored.
-            PostMessage(hwnd.ToInt32(), WM_KEYDOWN, VK_ESCAPE, 0);
-            PostMessage(hwnd.ToInt32(), WM_KEYUP, VK_ESCAPE, 0);
+            // Posting a key down followed by a key up imitates a full Escape press. PostMessage
+            // results are ignored.
+            PostMessage(hwnd, WM_KEYDOWN, (IntPtr)VK_ESCAPE, IntPtr.Zero);
+            PostMessage(hwnd, WM_KEYUP, (IntPtr)VK_ESCAPE, IntPtr.Zero);
 
         }
 

@@ -34,6 +34,9 @@ namespace RevitStandIn
         internal ControlledApplication ControlledApplication { get; } = new ControlledApplication();
         internal List<EventHandler<Autodesk.Revit.UI.Events.ViewActivatedEventArgs>> ViewActivatedHandlers { get; } = new List<EventHandler<Autodesk.Revit.UI.Events.ViewActivatedEventArgs>>();
         internal List<Document> Documents { get; } = new List<Document>();
+
+        /// <summary>The documents open in the session, the active one and those opened in the background.</summary>
+        public IReadOnlyList<Document> OpenDocuments => Documents;
         internal Document ActiveDocument { get; set; }
         internal Autodesk.Windows.RibbonControl Ribbon { get; } = new Autodesk.Windows.RibbonControl();
         internal Dictionary<string, List<RibbonPanel>> Panels { get; } = new Dictionary<string, List<RibbonPanel>>();
@@ -121,6 +124,13 @@ namespace RevitStandIn
         {
             lock (_idleLock) _pending++;
             _queue.Add((work, addinCode));
+        }
+
+        /// <summary>The host's API answers only on the Revit thread.</summary>
+        internal void EnsureRevitThread()
+        {
+            if (Thread.CurrentThread != _thread)
+                throw new Autodesk.Revit.Exceptions.InvalidOperationException("The Revit API was called from outside the Revit thread.");
         }
 
         internal void ShowDialog(string title, string text)

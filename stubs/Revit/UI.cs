@@ -306,8 +306,17 @@ namespace Autodesk.Revit.UI
         internal DockablePaneProviderData Data { get; }
         private bool _shown = true;
 
-        public void Show() => _shown = true;
-        public void Hide() => _shown = false;
+        public void Show()
+        {
+            RevitSession.Current?.EnsureRevitThread();
+            _shown = true;
+        }
+
+        public void Hide()
+        {
+            RevitSession.Current?.EnsureRevitThread();
+            _shown = false;
+        }
         public bool IsShown() => _shown;
     }
 }

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using System.Threading.Tasks;
 using Autodesk.Revit.DB;
@@ -146,30 +147,59 @@ namespace BeldeRen.LandaZo.Revit.Addin.Tests
 
             var type = new FilteredElementCollector(document).WhereElementIsElementType().Single(t => t.Name == duct.FamilyDisplayName);
             Assert.Single(new FilteredElementCollector(document).Where(e => e.GetTypeId() == type.Id));
+            Assert.DoesNotContain(_host.Session.OpenDocuments, d => d.PathName == Path.GetFullPath(duct.ExternalFileLocation));
         }
+
+        /// <summary>
+        /// App's pane. App registers it with the WPF panel, which Mono cannot build, so it is
+        /// registered here with an empty one, after the button is seen to fail without it.
+        /// </summary>
+        private DockablePane FamiliesPane()
+        {
+            var paneId = new DockablePaneId((Guid)AppType.GetField("FamiliesPanelId").GetValue(null));
+            try
+            {
+                return _host.Session.Invoke(() => _host.Session.UIApplication.GetDockablePane(paneId));
+            }
+            catch (Autodesk.Revit.Exceptions.InvalidOperationException)
+            {
+                Assert.Equal(Result.Failed, _host.Session.RunCommand(new OpenFamiliesPanelCommand(), out _));
+                _host.Session.Invoke(() => _host.Session.UIControlledApplication.RegisterDockablePane(paneId, "Belderen Families", new EmptyPane()));
+                return _host.Session.Invoke(() => _host.Session.UIApplication.GetDockablePane(paneId));
+            }
+        }
+
+        private static Type AppType => typeof(OpenFamiliesPanelCommand).Assembly.GetType("BeldeRen.LandaZo.Revit.Addin.App");
 
         [Fact]
         public void PanelButtonShowsAndHidesThePane()
         {
             var command = new OpenFamiliesPanelCommand();
-            var paneId = new DockablePaneId((Guid)typeof(OpenFamiliesPanelCommand).Assembly.GetType("BeldeRen.LandaZo.Revit.Addin.App").GetField("FamiliesPanelId").GetValue(null));
-            DockablePane pane;
-            try
-            {
-                pane = _host.Session.Invoke(() => _host.Session.UIApplication.GetDockablePane(paneId));
-            }
-            catch (Autodesk.Revit.Exceptions.InvalidOperationException)
-            {
-                Assert.Equal(Result.Failed, _host.Session.RunCommand(command, out _));
-                _host.Session.Invoke(() => _host.Session.UIControlledApplication.RegisterDockablePane(paneId, "Belderen Families", new EmptyPane()));
-                pane = _host.Session.Invoke(() => _host.Session.UIApplication.GetDockablePane(paneId));
-            }
+            var pane = FamiliesPane();
             var shown = pane.IsShown();
 
             Assert.Equal(Result.Succeeded, _host.Session.RunCommand(command, out _));
             Assert.Equal(!shown, pane.IsShown());
             Assert.Equal(Result.Succeeded, _host.Session.RunCommand(command, out _));
             Assert.Equal(shown, pane.IsShown());
+        }
+
+        /// <summary>
+        /// The validation App starts once Revit has initialized: a registered user gets the pane
+        /// shown, on the Revit thread.
+        /// </summary>
+        [Fact]
+        public void StartupValidationShowsThePaneToARegisteredUser()
+        {
+            var pane = FamiliesPane();
+            var saved = new UserAuthenticationService().SaveUserProfileAsync(new UserProfile { Username = "cy", Email = "cy@belderen-tests.example", Company = "C", CountryId = 1 }).Result;
+            Assert.True(saved.IsValid, saved.Message);
+            _host.Session.Invoke(pane.Hide);
+
+            var validation = _host.Session.Invoke(() => (Task)AppType.GetMethod("ValidateUserOnStartupAsync", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null));
+
+            Assert.True(validation.Wait(TimeSpan.FromSeconds(30)));
+            Assert.True(pane.IsShown());
         }
 
         /// <summary>The real provider builds the WPF panel.</summary>

@@ -1,5 +1,8 @@
 using System;
+using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Threading.Tasks;
 using BeldeRen.LandaZo.Revit.Addin.Adapter;
 using BeldeRen.LandaZo.Revit.Addin.Core.Enums;
@@ -110,6 +113,52 @@ namespace BeldeRen.LandaZo.Revit.Addin.Tests
             finally
             {
                 _host.StartApi();
+            }
+        }
+
+        [Fact]
+        public async Task FormLoadedWhileTheApiIsDownShowsTheError()
+        {
+            _host.StopApi();
+            try
+            {
+                var vm = await NewLoadedViewModelAsync();
+                Assert.StartsWith("Failed to load registration data", vm.ErrorMessage);
+                Assert.Empty(vm.Countries);
+            }
+            finally
+            {
+                _host.StartApi();
+            }
+        }
+
+        [Fact]
+        public async Task DownloadFromAnotherHostGoesWithoutTheApiKey()
+        {
+            var free = new TcpListener(IPAddress.Loopback, 0);
+            free.Start();
+            var port = ((IPEndPoint)free.LocalEndpoint).Port;
+            free.Stop();
+            var listener = new HttpListener();
+            listener.Prefixes.Add($"http://127.0.0.1:{port}/");
+            listener.Start();
+            try
+            {
+                var target = Path.Combine(_host.Root, "elsewhere.zip");
+                var download = _client.DownloadFileAsync($"http://127.0.0.1:{port}/elsewhere.zip", target);
+                var context = await listener.GetContextAsync();
+                var key = context.Request.Headers["x-api-key"];
+                context.Response.ContentLength64 = 3;
+                context.Response.OutputStream.Write(new byte[] { 1, 2, 3 }, 0, 3);
+                context.Response.Close();
+
+                Assert.True(await download);
+                Assert.Equal(new byte[] { 1, 2, 3 }, File.ReadAllBytes(target));
+                Assert.Null(key);
+            }
+            finally
+            {
+                listener.Close();
             }
         }
 

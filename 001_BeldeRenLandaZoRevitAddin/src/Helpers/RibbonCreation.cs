@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using Autodesk.Revit.UI;
 using Autodesk.Windows;
+using RibbonPanel = Autodesk.Revit.UI.RibbonPanel;
 
 namespace BeldeRen.LandaZo.Revit.Addin.Helpers;
 

@@ -388,9 +388,10 @@ namespace BeldeRen.LandaZo.Revit.Addin.Forms.ViewModels
           UpdateDownloadVisibilityState();
         }
       }
-      catch (Exception)
+      catch (Exception ex)
       {
         // Los datos se pueden cargar manualmente más tarde
+        DownloadMessage = $"Error loading types: {ex.Message}";
       }
     }
 
@@ -889,8 +890,8 @@ namespace BeldeRen.LandaZo.Revit.Addin.Forms.ViewModels
     private void UpdateDownloadVisibilityState()
     {
       // The task is discarded on purpose; each call starts its own check, and when several
-      // selection changes fire in a row the checks can finish in any order, so the last one to
-      // finish sets the button state.
+      // selection changes fire in a row the checks can finish in any order, so a check whose
+      // selection is no longer the current one leaves the state alone.
       _ = UpdateDownloadVisibilityStateAsync();
     }
     private async Task UpdateDownloadVisibilityStateAsync()
@@ -926,6 +927,8 @@ namespace BeldeRen.LandaZo.Revit.Addin.Forms.ViewModels
           {
             hasNewVersion = false;
           }
+
+          if (CreateComboSelectionFromUI().GetSelectionKey() != selection.GetSelectionKey()) return;
         }
 
         ShouldShowDownloadButton = !alreadyScanned;

@@ -142,7 +142,7 @@ namespace BeldeRen.LandaZo.Revit.Addin.Forms.ViewModels
         {
             if (string.IsNullOrWhiteSpace(value)) return string.Empty;
             var lowered = value.ToLowerInvariant();
-            var cleaned = Regex.Replace(lowered, @"\n|\r|\s+", " ");
+            var cleaned = Regex.Replace(lowered, @"\s+", " ");
             return cleaned.Trim();
         }
     }

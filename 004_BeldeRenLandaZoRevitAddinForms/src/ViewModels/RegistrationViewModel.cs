@@ -234,7 +234,8 @@ namespace BeldeRen.LandaZo.Revit.Addin.Forms.ViewModels
 
         /// <summary>
         /// Loads the country list first so that UpdateUnitSystemAndLanguage can find the chosen
-        /// country; any failure is swallowed and the form keeps whatever values it already had.
+        /// country; a failure is shown in ErrorMessage and the form keeps whatever values it
+        /// already had.
         /// </summary>
         public async Task LoadExistingDataAsync()
         {
@@ -266,8 +267,9 @@ namespace BeldeRen.LandaZo.Revit.Addin.Forms.ViewModels
                     }
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                ErrorMessage = $"Failed to load registration data: {ex.Message}";
             }
         }
 
@@ -283,11 +285,19 @@ namespace BeldeRen.LandaZo.Revit.Addin.Forms.ViewModels
 
             // Writes the fields directly and raises the change events by hand, so the setter side
             // effects (unit lookup and validation) are skipped while the country list is still
-            // empty.
-            var defaultCountry = await _countryService.GetDefaultCountryAsync();
-            _selectedCountryId = defaultCountry.Id;
-            _unitSystemText = defaultCountry.UnitSystem;
-            _languageText = defaultCountry.Language;
+            // empty. Without a default country the fields stay empty.
+            CountryInfo defaultCountry = null;
+            try
+            {
+                defaultCountry = await _countryService.GetDefaultCountryAsync();
+            }
+            catch (Exception)
+            {
+                // LoadExistingDataAsync below loads the countries again and reports the failure.
+            }
+            _selectedCountryId = defaultCountry?.Id ?? 0;
+            _unitSystemText = defaultCountry?.UnitSystem;
+            _languageText = defaultCountry?.Language;
             OnPropertyChanged(nameof(SelectedCountryId));
             OnPropertyChanged(nameof(UnitSystemText));
             OnPropertyChanged(nameof(LanguageText));

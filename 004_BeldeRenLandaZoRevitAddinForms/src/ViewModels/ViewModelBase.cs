@@ -9,16 +9,16 @@ namespace BeldeRen.LandaZo.Revit.Addin.Forms.ViewModels
     public abstract class ViewModelBase : INotifyPropertyChanged, INotifyPropertyChanging
     {
         /// <summary>
-        /// The field is set before PropertyChanging is raised, so handlers of that event already
-        /// see the new value; equal values raise no event at all.
+        /// PropertyChanging is raised before the field is set, so handlers of that event still
+        /// see the old value; equal values raise no event at all.
         /// </summary>
         protected virtual void SetProperty<T>(ref T member, T val, [CallerMemberName] string propertyName = null)
         {
             if (Equals(member, val))
                 return;
 
-            member = val;
             PropertyChanging?.Invoke(this, new PropertyChangingEventArgs(propertyName));
+            member = val;
             PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
         }
 

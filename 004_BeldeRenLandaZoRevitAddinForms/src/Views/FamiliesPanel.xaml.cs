@@ -158,12 +158,14 @@ namespace BeldeRen.LandaZo.Revit.Addin.Forms.Views
                     });
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-                // Any failure is swallowed here; the only sign of it is an empty panel.
+                // Any failure leaves an empty panel and is shown to the user.
                 Dispatcher.Invoke(() =>
                 {
                     this.DataContext = null;
+                    MessageBox.Show($"Error loading the families panel: {ex.Message}", "Error",
+                                    MessageBoxButton.OK, MessageBoxImage.Error);
                 });
             }
         }
