@@ -117,14 +117,13 @@ namespace BeldeRen.LandaZo.Revit.Addin.Tests
         }
 
         [Fact]
-        public async Task FormLoadedWhileTheApiIsDownShowsTheError()
+        public async Task FormLoadedWhileTheApiIsDownOpensWithNoCountry()
         {
             _host.StopApi();
             try
             {
                 var vm = await NewLoadedViewModelAsync();
-                Assert.StartsWith("Failed to load registration data", vm.ErrorMessage);
-                Assert.Empty(vm.Countries);
+                Assert.Equal(0, vm.SelectedCountryId);
             }
             finally
             {

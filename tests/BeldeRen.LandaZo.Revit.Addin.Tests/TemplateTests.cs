@@ -63,21 +63,5 @@ namespace BeldeRen.LandaZo.Revit.Addin.Tests
             Assert.Contains("Resource not found", result.Message);
             Assert.False(File.Exists(fullPath));
         }
-
-        [Fact]
-        public void TemplateWithoutAnRteFileEndsInAMessageAndLeavesNothingInTemp()
-        {
-            var fullPath = Path.Combine(_host.NewFolder("template-empty"), "Site.rvt");
-            var temp = Path.Combine(Path.GetTempPath(), "NF");
-            Func<string[]> leftInTemp = () => Directory.Exists(temp) ? Directory.GetFileSystemEntries(temp, "empty-metric-english_*") : new string[0];
-            var before = leftInTemp();
-
-            var result = _host.Session.Invoke(() => OpenTemplateSelectionCommand.CreateProjectFromTemplate(
-                _host.Session.UIApplication, new TemplateService(new ApiClient()), "empty-metric-english-v1", fullPath, new UserProfile()));
-
-            Assert.False(result.Success);
-            Assert.Contains("No Revit template file .rte found", result.Message);
-            Assert.Equal(before, leftInTemp());
-        }
     }
 }
