@@ -57,7 +57,7 @@ namespace BeldeRen.LandaZo.Revit.Addin
 		/// </summary>
 		public static readonly Guid FamiliesPanelId = Guid.NewGuid();
 		public static readonly string FamiliesPanelTitle = "Belderen Families";
-		public static string _assemblyName = typeof(App).Assembly.Location;
+		public static string AssemblyPath = typeof(App).Assembly.Location;
 		/// <summary>
 		/// Set only after the startup validation finishes, whatever its outcome; until then
 		/// ViewActivated leaves the pane alone.
@@ -110,47 +110,47 @@ namespace BeldeRen.LandaZo.Revit.Addin
 		{
 			// Icons are expected in an "Images" folder next to the add-in assembly; LoadImage
 			// needs absolute paths.
-			var iconPath = Path.Combine(Directory.GetParent(_assemblyName).FullName, "Images");
+			var iconPath = Path.Combine(Directory.GetParent(AssemblyPath).FullName, "Images");
 
 			RibbonCreation.CreateRibbonTab(_uiApplication, RibbonPublicName);
 			var ribbonPanel = RibbonCreation.SetRibbonPanel(AddinPanelName, RibbonPublicName, _uiApplication);
 
-			var getStartedButtonData = new PushButtonData("GetStartedCommand", LocalizationHelper.GetLocalizedString("GetStarted_Button"), _assemblyName, typeof(GetStartedCommand).FullName)
+			var getStartedButtonData = new PushButtonData("GetStartedCommand", LocalizationHelper.GetLocalizedString("GetStarted_Button"), AssemblyPath, typeof(GetStartedCommand).FullName)
 			{
 				LargeImage = LoadImage(Path.Combine(iconPath, "GetStarted-32.ico")),
 				Image = LoadImage(Path.Combine(iconPath, "GetStarted-16.ico")),
 				ToolTip = LocalizationHelper.GetLocalizedString("GetStarted_Button_Tooltip")
 			};
 
-			var contactUsButtonData = new PushButtonData("ContactUsCommand", LocalizationHelper.GetLocalizedString("ContactUs_Button"), _assemblyName, typeof(ContactUsCommand).FullName)
+			var contactUsButtonData = new PushButtonData("ContactUsCommand", LocalizationHelper.GetLocalizedString("ContactUs_Button"), AssemblyPath, typeof(ContactUsCommand).FullName)
 			{
 				LargeImage = LoadImage(Path.Combine(iconPath, "ContactUs-32.ico")),
 				Image = LoadImage(Path.Combine(iconPath, "ContactUs-16.ico")),
 				ToolTip = LocalizationHelper.GetLocalizedString("ContactUs_Button_Tooltip")
 			};
 
-			var templateSelectionButtonData = new PushButtonData("OpenTemplateSelectionCommand", LocalizationHelper.GetLocalizedString("TemplateSelection_Button"), _assemblyName, typeof(OpenTemplateSelectionCommand).FullName)
+			var templateSelectionButtonData = new PushButtonData("OpenTemplateSelectionCommand", LocalizationHelper.GetLocalizedString("TemplateSelection_Button"), AssemblyPath, typeof(OpenTemplateSelectionCommand).FullName)
 			{
 				LargeImage = LoadImage(Path.Combine(iconPath, "TemplateSelection-32.ico")),
 				Image = LoadImage(Path.Combine(iconPath, "TemplateSelection-16.ico")),
 				ToolTip = LocalizationHelper.GetLocalizedString("TemplateSelection_Button_Tooltip")
 			};
 
-			var belderenFamilyManagerButtonData = new PushButtonData(AddinInternalName, LocalizationHelper.GetLocalizedString("FamiliesPanel_Button"), _assemblyName, typeof(OpenFamiliesPanelCommand).FullName)
+			var belderenFamilyManagerButtonData = new PushButtonData(AddinInternalName, LocalizationHelper.GetLocalizedString("FamiliesPanel_Button"), AssemblyPath, typeof(OpenFamiliesPanelCommand).FullName)
 			{
 				LargeImage = LoadImage(Path.Combine(iconPath, "BelderenFamilies-32.ico")),
 				Image = LoadImage(Path.Combine(iconPath, "BelderenFamilies-16.ico")),
 				ToolTip = LocalizationHelper.GetLocalizedString("FamiliesPanel_Button_Tooltip")
 			};
 
-			var bomReportButtonData = new PushButtonData("OpenBomReportCommand", LocalizationHelper.GetLocalizedString("BomReport_Button"), _assemblyName, typeof(OpenBomReportCommand).FullName)
+			var bomReportButtonData = new PushButtonData("OpenBomReportCommand", LocalizationHelper.GetLocalizedString("BomReport_Button"), AssemblyPath, typeof(OpenBomReportCommand).FullName)
 			{
 				LargeImage = LoadImage(Path.Combine(iconPath, "BomReport-32.ico")),
 				Image = LoadImage(Path.Combine(iconPath, "BomReport-16.ico")),
 				ToolTip = LocalizationHelper.GetLocalizedString("BomReport_Button_Tooltip")
 			};
 
-			var aboutUsButtonData = new PushButtonData("AboutUsCommand", LocalizationHelper.GetLocalizedString("AboutUs_Button"), _assemblyName, typeof(AboutUsCommand).FullName)
+			var aboutUsButtonData = new PushButtonData("AboutUsCommand", LocalizationHelper.GetLocalizedString("AboutUs_Button"), AssemblyPath, typeof(AboutUsCommand).FullName)
 			{
 				LargeImage = LoadImage(Path.Combine(iconPath, "AboutUs-32.ico")),
 				Image = LoadImage(Path.Combine(iconPath, "AboutUs-16.ico")),

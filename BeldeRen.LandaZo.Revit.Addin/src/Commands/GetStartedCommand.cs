@@ -21,10 +21,10 @@ namespace BeldeRen.LandaZo.Revit.Addin.Commands
 			{
 				// The client is disposed when Execute returns, so the services built on it must
 				// not outlive this call.
-				using var _client = new ApiClient();
+				using var client = new ApiClient();
 				var profileStore = new UserProfileStore();
-				var authService = new UserAuthenticationService(profileStore, _client);
-				var regVm = new RegistrationViewModel(authService, new CountryService(_client));
+				var authService = new UserAuthenticationService(profileStore, client);
+				var regVm = new RegistrationViewModel(authService, new CountryService(client));
 				var win = new GetStartedWindow(regVm);
 
 				var result = win.ShowDialog();

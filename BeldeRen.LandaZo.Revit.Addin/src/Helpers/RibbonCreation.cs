@@ -37,7 +37,7 @@ public static class RibbonCreation
 		// Reuses an existing panel with the same name, since creating a duplicate panel name in
 		// one tab throws.
 		return PanelExists(panels, panelName)
-			? panels.FirstOrDefault(X => X.Name.Equals(panelName))
+			? panels.FirstOrDefault(x => x.Name.Equals(panelName))
 			: application.CreateRibbonPanel(tabName, panelName);
 	}
 
