@@ -85,7 +85,7 @@ namespace BeldeRen.LandaZo.Revit.Addin.Adapter
             ElementType? systemType = new FilteredElementCollector(doc)
              .WhereElementIsElementType()
              .OfType<ElementType>()
-             .FirstOrDefault(elemnetType => system.FamilyDisplayName == elemnetType.Name);
+             .FirstOrDefault(elementType => system.FamilyDisplayName == elementType.Name);
 
             if (systemType == null)
             {

@@ -103,13 +103,13 @@ namespace BeldeRen.LandaZo.Revit.Addin.Adapter
         {
             // Only the first project file whose name ends in the current Revit year plus .rvt is
             // read, searching all subfolders; others are ignored.
-            var rfaFiles = Directory.GetFiles(folderPath, $"*{RevitHelper.RevitYear}.rvt", SearchOption.AllDirectories).FirstOrDefault();
+            var rvtFile = Directory.GetFiles(folderPath, $"*{RevitHelper.RevitYear}.rvt", SearchOption.AllDirectories).FirstOrDefault();
 
 
-            if (rfaFiles == null) return;
+            if (rvtFile == null) return;
 
 
-            var items = _service.GetDisplayableFromDocument(rfaFiles, _selection);
+            var items = _service.GetDisplayableFromDocument(rvtFile, _selection);
             results.AddRange(items);            
         }
 
