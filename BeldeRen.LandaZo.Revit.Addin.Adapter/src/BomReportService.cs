@@ -1,4 +1,5 @@
 using BeldeRen.LandaZo.Revit.Addin.Core.AdapterInterfaces;
+using BeldeRen.LandaZo.Revit.Addin.Core.Constants;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -180,10 +181,10 @@ namespace BeldeRen.LandaZo.Revit.Addin.Adapter
             // Fixed order & titles
             var pairs = new (string ScheduleName, string OutTitle)[]
             {
-                ("BeldeRen - Ducts Schedule", "Ducts"),
-                ("BeldeRen - Duct Fittings Schedule", "Duct Fittings"),
-                ("BeldeRen - Duct Accessories Schedule", "Duct Accessories"),
-                ("BeldeRen - Flex Ducts Schedule", "Flex Ducts"),
+                (ScheduleNames.Ducts, "Ducts"),
+                (ScheduleNames.DuctFittings, "Duct Fittings"),
+                (ScheduleNames.DuctAccessories, "Duct Accessories"),
+                (ScheduleNames.FlexDucts, "Flex Ducts"),
             };
 
             // Output order follows the pairs array, not the order the schedules were created in.
