@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using BeldeRen.LandaZo.Revit.Addin.Core.Constants;
 using BeldeRen.LandaZo.Revit.Addin.Core.Enums;
 
 namespace BeldeRen.LandaZo.Revit.Addin.Core.Models
@@ -23,7 +24,7 @@ namespace BeldeRen.LandaZo.Revit.Addin.Core.Models
             // that the header groups match the first columns shown.
             return new ScheduleConfiguration
             {
-                Name = "BeldeRen - Ducts Schedule",
+                Name = ScheduleNames.Ducts,
                 Category = "OST_DuctCurves",
                 Fields =
                 {
@@ -82,7 +83,7 @@ namespace BeldeRen.LandaZo.Revit.Addin.Core.Models
             // and Description.
             return new ScheduleConfiguration
             {
-                Name = "BeldeRen - Duct Fittings Schedule",
+                Name = ScheduleNames.DuctFittings,
                 Category = "OST_MultiCategory",
                 Fields =
                 {
@@ -156,7 +157,7 @@ namespace BeldeRen.LandaZo.Revit.Addin.Core.Models
             // listed in either.
             return new ScheduleConfiguration
             {
-                Name = "BeldeRen - Duct Accessories Schedule",
+                Name = ScheduleNames.DuctAccessories,
                 Category = "OST_MultiCategory",
                 Fields =
                 {
@@ -218,7 +219,7 @@ namespace BeldeRen.LandaZo.Revit.Addin.Core.Models
             // every instance itemized.
             return new ScheduleConfiguration
             {
-                Name = "BeldeRen - Flex Ducts Schedule",
+                Name = ScheduleNames.FlexDucts,
                 Category = "OST_FlexDuctCurves",
                 Fields =
                 {
