@@ -10,7 +10,7 @@ namespace BeldeRen.LandaZo.Revit.Addin.Core.AdapterInterfaces
     {
         Task RunInsideAddinContext(Action action);
 
-        Task<T> RunInsideAddinContext<T>(Func<T> action);
+        Task<T> RunInsideAddinContext<T>(Func<T> func);
 
         /// <summary>
         /// When verifyApiMode is true the API mode is checked before the action runs.
