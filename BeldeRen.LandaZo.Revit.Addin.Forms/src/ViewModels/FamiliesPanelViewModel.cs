@@ -788,13 +788,10 @@ namespace BeldeRen.LandaZo.Revit.Addin.Forms.ViewModels
     {
       // This rule differs from IsGaugeVisible: any unit system that is not "Metric" needs a gauge,
       // even one that is not "Imperial".
-      bool result = !IsDownloading &&
+      return !IsDownloading &&
              !string.IsNullOrEmpty(SelectedEndType) &&
              !string.IsNullOrEmpty(SelectedMaterial) &&
              (_unitSystem.Equals("Metric", StringComparison.OrdinalIgnoreCase) || !string.IsNullOrEmpty(SelectedGauge));
-      
-
-      return result;
     }
 
     private async Task ExecutePlaceFamily(FamilyItemViewModel item)
@@ -803,15 +800,15 @@ namespace BeldeRen.LandaZo.Revit.Addin.Forms.ViewModels
 
       _familyPlacementService.ClearAnyPreviousPlacementState();
 
-      var disp = item.Unwrap();
-      if (disp == null) return;
+      var displayableItem = item.Unwrap();
+      if (displayableItem == null) return;
 
       // Pedir al adaptador que cargue y arranque el placement
       var task = await _addinService.RunInsideAddinContext(() =>
         _familyPlacementService.LoadFamilyAndStartPlacement(
             _profile,
             new ComboSelection(SelectedEndType, SelectedMaterial, SelectedGauge, _unitSystem, _language),
-            disp));
+            displayableItem));
 
       if (task != null)
       {
@@ -1198,9 +1195,9 @@ namespace BeldeRen.LandaZo.Revit.Addin.Forms.ViewModels
     {
       if (FamilyItems != null)
       {
-        foreach (var familyItems in FamilyItems)
+        foreach (var familyItem in FamilyItems)
         {
-          familyItems.IsSelected = false;
+          familyItem.IsSelected = false;
         }
       }
     }
