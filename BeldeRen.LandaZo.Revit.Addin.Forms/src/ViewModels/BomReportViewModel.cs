@@ -324,14 +324,14 @@ namespace BeldeRen.LandaZo.Revit.Addin.Forms.ViewModels
             }
 
             // Generate the report
-            string resultFilePath, warnings;
+            string resultFilePath, errorMessage;
             // The service gets the raw ReportName, not FullPath, so the name it writes comes from
             // its own handling of ReportName; resultFilePath is the path it actually used.
-            var success = _bomReportService.GenerateBomReport(ReportName, OutputFolder, _revitDocument, out resultFilePath, out warnings);
+            var success = _bomReportService.GenerateBomReport(ReportName, OutputFolder, _revitDocument, out resultFilePath, out errorMessage);
 
             // "FILE_EXISTS" is a marker value from the service meaning the target appeared after
             // the check above; the overwrite is offered once more and generation is retried once.
-            if (!success && string.Equals(warnings, "FILE_EXISTS", StringComparison.Ordinal))
+            if (!success && string.Equals(errorMessage, "FILE_EXISTS", StringComparison.Ordinal))
             {
                 // Race: file appeared after check - ask user and retry if confirmed
                 if (!ConfirmOverwrite())
@@ -341,7 +341,7 @@ namespace BeldeRen.LandaZo.Revit.Addin.Forms.ViewModels
                 }
                 try { File.Delete(FullPath); } catch (Exception ex) { ErrorMessage = "Cannot overwrite file:\n" + ex.Message; return; }
 
-                success = _bomReportService.GenerateBomReport(ReportName, OutputFolder, _revitDocument, out resultFilePath, out warnings);
+                success = _bomReportService.GenerateBomReport(ReportName, OutputFolder, _revitDocument, out resultFilePath, out errorMessage);
             }
 
             if (success)
@@ -356,24 +356,24 @@ namespace BeldeRen.LandaZo.Revit.Addin.Forms.ViewModels
             else
             {
                 // If service indicated the model had no Belderen elements, show info before closing
-                if (string.Equals(warnings, "No Belderen elements in scope", StringComparison.Ordinal))
+                if (string.Equals(errorMessage, "No Belderen elements in scope", StringComparison.Ordinal))
                 {
                     // Only this known warning gets a message box, because the dialog closes next
                     // and ErrorMessage would not be seen.
                     MessageBox.Show(
-                        warnings,
+                        errorMessage,
                         "BOM Report",
                         MessageBoxButtons.OK,
                         MessageBoxIcon.Information);
 
                     Confirmed = false;
-                    ErrorMessage = warnings;
+                    ErrorMessage = errorMessage;
                     RequestClose?.Invoke(false);
                 }
                 else
                 {
                     Confirmed = false;
-                    ErrorMessage = warnings;
+                    ErrorMessage = errorMessage;
                     // Any other failure also closes the dialog; the caller reads the reason from
                     // ErrorMessage.
                     RequestClose?.Invoke(false);

@@ -65,9 +65,9 @@ namespace BeldeRen.LandaZo.Revit.Addin.Forms.Views
         {
             if (DataContext is FamiliesPanelViewModel vm &&
                 sender is CheckBox checkBox &&
-                checkBox.Tag is string fieldName)
+                checkBox.Tag is string category)
             {
-                vm.ApplyCategorySelectionChange(new Tuple<string, bool>(fieldName, isChecked));
+                vm.ApplyCategorySelectionChange(new Tuple<string, bool>(category, isChecked));
             }
         }
 
