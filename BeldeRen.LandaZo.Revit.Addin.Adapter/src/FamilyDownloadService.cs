@@ -181,7 +181,7 @@ namespace BeldeRen.LandaZo.Revit.Addin.Adapter
         /// <summary>
         /// The family's category is the name of the folder holding it; its image the same-named .png.
         /// </summary>
-        public FamilyItem CreateFamilyViewModelFromFile(string rfaPath, ComboSelection selection)
+        public FamilyItem CreateFamilyItemFromFile(string rfaPath, ComboSelection selection)
         {
             var imagePath = Path.ChangeExtension(rfaPath, ".png");
             return new FamilyItem(Path.GetFileNameWithoutExtension(rfaPath), rfaPath, File.Exists(imagePath) ? imagePath : null,

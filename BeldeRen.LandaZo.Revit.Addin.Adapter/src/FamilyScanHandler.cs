@@ -128,10 +128,10 @@ namespace BeldeRen.LandaZo.Revit.Addin.Adapter
         }
 
         /// <summary>
-        /// Processes a collection of RFA files and creates view models.
+        /// Processes a collection of RFA files and creates family items.
         /// </summary>
         /// <param name="rfaFiles">Array of RFA file paths</param>
-        /// <param name="results">List to add view models to</param>
+        /// <param name="results">List to add family items to</param>
         private void ProcessRfaFiles(string[] rfaFiles, List<DisplayableFamilyItem> results)
         {
             foreach (var rfaPath in rfaFiles)
@@ -144,12 +144,12 @@ namespace BeldeRen.LandaZo.Revit.Addin.Adapter
         /// Processes a single RFA file and adds it to the results if successful.
         /// </summary>
         /// <param name="rfaPath">Path to the RFA file</param>
-        /// <param name="results">List to add the view model to</param>
+        /// <param name="results">List to add the family item to</param>
         private void ProcessSingleRfaFile(string rfaPath, List<DisplayableFamilyItem> results)
         {
             try
             {
-                var familyItem = _service.CreateFamilyViewModelFromFile(rfaPath, _selection);
+                var familyItem = _service.CreateFamilyItemFromFile(rfaPath, _selection);
                 // A null result from the service leaves the file out without an error.
                 if(familyItem != null)
                     results.Add(familyItem);
